@@ -31,7 +31,7 @@ internal sealed class MainWindow : Form
         Width = 1280;
         Height = 850;
         MinimumSize = new Size(800, 600);
-        Icon = Icon.ExtractAssociatedIcon(Environment.ProcessPath!);
+        Icon = Icon.ExtractAssociatedIcon(Application.ExecutablePath);
         StartPosition = FormStartPosition.CenterScreen;
         BackColor = Color.FromArgb(237, 244, 252);
         Controls.Add(web);
