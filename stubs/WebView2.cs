@@ -70,5 +70,11 @@ namespace Microsoft.Web.WebView2.Core
             var sites = Environment.GetEnvironmentVariable("WEBVIEW2_STANDIN_SITES");
             NavigationCompleted?.Invoke(this, new(sites != null && File.Exists(Path.Combine(sites, address.Host + address.AbsolutePath))));
         }
+
+        // Not in the real API: what a page's window.open does.
+        public void OpenWindow(string uri)
+        {
+            NewWindowRequested?.Invoke(this, new(uri));
+        }
     }
 }

@@ -48,4 +48,30 @@ public sealed class MainWindowTests : IDisposable
         typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(Status, [EventArgs.Empty]);
         Assert.False(Status.Visible);
     }
+
+    [Fact]
+    public void OnlyPortalNavigationsLoadInTheWindow()
+    {
+        var web = Show();
+        var cancelled = new List<string>();
+        web.NavigationStarting += (_, e) => { if (e.Cancel) cancelled.Add(e.Uri); };
+        string[] outside = ["https://other.example/", "http://realestate-portal.example/",
+            "https://realestate-portal.example:8443/", "mailto:a@other.example", "not an address"];
+        web.Navigate(Portal + "/list");
+        foreach (var url in outside) web.Navigate(url);
+        Assert.Equal(outside, cancelled);
+        Assert.Equal(Portal + "/list", web.Source);
+    }
+
+    [Fact]
+    public void NewWindowsLoadPortalPagesInTheSameView()
+    {
+        var web = Show();
+        var handled = new List<bool>();
+        web.NewWindowRequested += (_, e) => handled.Add(e.Handled);
+        web.OpenWindow(Portal + "/item");
+        web.OpenWindow("https://other.example/ad");
+        Assert.Equal(Portal + "/item", web.Source);
+        Assert.Equal([true, true], handled);
+    }
 }
