@@ -21,8 +21,12 @@ namespace Microsoft.Web.WebView2.Core
 
     public class CoreWebView2Environment
     {
+        // With no runtime folder given, this stand-in is the runtime.
         public static Task<CoreWebView2Environment> CreateAsync(string? browserExecutableFolder, string userDataFolder)
         {
+            var runtime = browserExecutableFolder ?? Environment.GetEnvironmentVariable("WEBVIEW2_BROWSER_EXECUTABLE_FOLDER");
+            if (runtime != null && !Directory.Exists(runtime))
+                throw new WebView2RuntimeNotFoundException();
             Directory.CreateDirectory(userDataFolder);
             return Task.FromResult(new CoreWebView2Environment());
         }

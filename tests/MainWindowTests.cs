@@ -10,6 +10,8 @@ public sealed class MainWindowTests : IDisposable
 {
     private const string Portal = "https://realestate-portal.example/app";
     private static readonly string Sites = Path.GetFullPath("../../../../stubs/sites");
+    private static readonly string Runtime = Environment.GetEnvironmentVariable("WEBVIEW2_BROWSER_EXECUTABLE_FOLDER"),
+        DataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
     private readonly MainWindow window = new();
 
     public MainWindowTests() => Environment.SetEnvironmentVariable("WEBVIEW2_STANDIN_SITES", Sites);
@@ -17,6 +19,8 @@ public sealed class MainWindowTests : IDisposable
     public void Dispose()
     {
         window.Dispose();
+        Environment.SetEnvironmentVariable("WEBVIEW2_BROWSER_EXECUTABLE_FOLDER", Runtime);
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataHome);
     }
 
     private Label Status => window.Controls.OfType<Label>().Single();
@@ -73,5 +77,30 @@ public sealed class MainWindowTests : IDisposable
         web.OpenWindow("https://other.example/ad");
         Assert.Equal(Portal + "/item", web.Source);
         Assert.Equal([true, true], handled);
+    }
+
+    [Fact]
+    public void MissingRuntimeAsksToInstallIt()
+    {
+        Environment.SetEnvironmentVariable("WEBVIEW2_BROWSER_EXECUTABLE_FOLDER", "/nonexistent");
+        string box = null;
+        using var timer = new System.Windows.Forms.Timer { Enabled = true };
+        timer.Tick += (_, _) =>
+        {
+            var form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != window);
+            box ??= form?.Text;
+            form?.Close();
+        };
+        Show();
+        Assert.Contains("WebView2 Runtime", Status.Text);
+        Assert.Equal("نیازمندی اجرای برنامه", box);
+    }
+
+    [Fact]
+    public void BlockedDataFolderSaysStartFailed()
+    {
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.GetTempFileName() + "/data");
+        Show();
+        Assert.StartsWith("اجرای برنامه ممکن نشد", Status.Text);
     }
 }
