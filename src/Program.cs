@@ -104,7 +104,8 @@ internal sealed class MainWindow : Form
             web.CoreWebView2.NavigationCompleted += (_, e) =>
             {
                 // The status line stays hidden after a successful load and reappears on any failed
-                // navigation. Clicking it retries the start page.
+                // load, not on a cancelled navigation. Clicking it retries the start page.
+                if (e.WebErrorStatus == CoreWebView2WebErrorStatus.OperationCanceled) return;
                 status.Visible = !e.IsSuccess;
                 status.Text = "اتصال برقرار نشد؛ برای تلاش دوباره اینجا کلیک کنید.";
             };

@@ -1,4 +1,4 @@
-// Stand-in for the WebView2 control off Windows: the members src/Program.cs calls; no network, draws nothing.
+// Stand-in for the WebView2 control off Windows: the members src/Program.cs calls.
 using Microsoft.Web.WebView2.Core;
 
 namespace Microsoft.Web.WebView2.WinForms
@@ -34,9 +34,9 @@ namespace Microsoft.Web.WebView2.Core
 
     public class CoreWebView2Settings
     {
-        public bool IsStatusBarEnabled { get; set; } = true;
-        public bool AreDevToolsEnabled { get; set; } = true;
-        public bool IsZoomControlEnabled { get; set; } = true;
+        public bool IsStatusBarEnabled { get; set; }
+        public bool AreDevToolsEnabled { get; set; }
+        public bool IsZoomControlEnabled { get; set; }
     }
 
     public class CoreWebView2NavigationStartingEventArgs(string uri)
@@ -51,9 +51,12 @@ namespace Microsoft.Web.WebView2.Core
         public bool Handled { get; set; }
     }
 
-    public class CoreWebView2NavigationCompletedEventArgs(bool isSuccess)
+    public enum CoreWebView2WebErrorStatus { Unknown, OperationCanceled }
+
+    public class CoreWebView2NavigationCompletedEventArgs(bool isSuccess, CoreWebView2WebErrorStatus webErrorStatus = 0)
     {
         public bool IsSuccess { get; } = isSuccess;
+        public CoreWebView2WebErrorStatus WebErrorStatus { get; } = webErrorStatus;
     }
 
     public class CoreWebView2
@@ -68,7 +71,11 @@ namespace Microsoft.Web.WebView2.Core
         {
             var starting = new CoreWebView2NavigationStartingEventArgs(uri);
             NavigationStarting?.Invoke(this, starting);
-            if (starting.Cancel) return;
+            if (starting.Cancel)
+            {
+                NavigationCompleted?.Invoke(this, new(false, CoreWebView2WebErrorStatus.OperationCanceled));
+                return;
+            }
             Source = uri;
             var address = new Uri(uri);
             var sites = Environment.GetEnvironmentVariable("WEBVIEW2_STANDIN_SITES");

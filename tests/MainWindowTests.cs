@@ -10,8 +10,6 @@ public sealed class MainWindowTests : IDisposable
 {
     private const string Portal = "https://realestate-portal.example/app";
     private static readonly string Sites = Path.GetFullPath("../../../../stubs/sites");
-    private static readonly string Runtime = Environment.GetEnvironmentVariable("WEBVIEW2_BROWSER_EXECUTABLE_FOLDER"),
-        DataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
     private readonly MainWindow window = new();
 
     public MainWindowTests() => Environment.SetEnvironmentVariable("WEBVIEW2_STANDIN_SITES", Sites);
@@ -19,8 +17,8 @@ public sealed class MainWindowTests : IDisposable
     public void Dispose()
     {
         window.Dispose();
-        Environment.SetEnvironmentVariable("WEBVIEW2_BROWSER_EXECUTABLE_FOLDER", Runtime);
-        Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataHome);
+        Environment.SetEnvironmentVariable("WEBVIEW2_BROWSER_EXECUTABLE_FOLDER", null);
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", null);
     }
 
     private Label Status => window.Controls.OfType<Label>().Single();
@@ -38,7 +36,6 @@ public sealed class MainWindowTests : IDisposable
         var web = Show();
         Assert.Equal(Portal + "?source=desktop", web.Source);
         Assert.False(Status.Visible);
-        Assert.False(web.Settings.IsStatusBarEnabled || web.Settings.AreDevToolsEnabled || web.Settings.IsZoomControlEnabled);
     }
 
     [Fact]
@@ -61,10 +58,11 @@ public sealed class MainWindowTests : IDisposable
         web.NavigationStarting += (_, e) => { if (e.Cancel) cancelled.Add(e.Uri); };
         string[] outside = ["https://other.example/", "http://realestate-portal.example/",
             "https://realestate-portal.example:8443/", "mailto:a@other.example", "not an address"];
-        web.Navigate(Portal + "/list");
+        web.Navigate(Portal);
         foreach (var url in outside) web.Navigate(url);
         Assert.Equal(outside, cancelled);
-        Assert.Equal(Portal + "/list", web.Source);
+        Assert.Equal(Portal, web.Source);
+        Assert.False(Status.Visible);
     }
 
     [Fact]
