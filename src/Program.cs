@@ -43,7 +43,7 @@ internal sealed class MainWindow : Form
         Shown += async (_, _) => await Start();
     }
 
-    private static bool Internal(string url)
+    private static bool IsPortal(string url)
     {
         return Uri.TryCreate(url, UriKind.Absolute, out var u) &&
                u.Scheme == Uri.UriSchemeHttps &&
@@ -87,7 +87,7 @@ internal sealed class MainWindow : Form
             // drops every other scheme.
             web.CoreWebView2.NavigationStarting += (_, e) =>
             {
-                if (Internal(e.Uri)) return;
+                if (IsPortal(e.Uri)) return;
                 e.Cancel = true;
                 External(e.Uri);
             };
@@ -96,7 +96,7 @@ internal sealed class MainWindow : Form
             web.CoreWebView2.NewWindowRequested += (_, e) =>
             {
                 e.Handled = true;
-                if (Internal(e.Uri))
+                if (IsPortal(e.Uri))
                     web.CoreWebView2.Navigate(e.Uri);
                 else
                     External(e.Uri);
